@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Threading;
 using Net.Core.Communication.Serial;
 using Net.Core.Data;
 using Net.Core.DSP;
@@ -122,6 +123,16 @@ namespace Embedded.Tests
             RegistryHelper registry = new RegistryHelper { SubKey = "SYSTEM\\CurrentControlSet\\Services\\Tcpip\\Parameters\\Interfaces\\" + adapter };
             Assert.Equal("10.11.12.13", registry.Read("IPAddress"));
             Assert.Equal("255.255.255.0", registry.Read("SubnetMask"));
+        }
+
+        [Fact]
+        public void ModifyIPWithRebootReachesWarmReset()
+        {
+            string log = Path.Combine(Path.GetTempPath(), "power-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("POWER_STATE_LOG", log);
+            Assert.True(SystemOperationHelper.ModifyIP("10.11.12.14", true, 0));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(log), 5000));
+            Assert.Contains("flags 0x00800000", File.ReadAllText(log));
         }
     }
 }

@@ -78,10 +78,9 @@ namespace Net.Core.Communication.Serial.Async.Terminal
             }
             string message = messageCollector.ToString();
             int index = message.LastIndexOf(Environment.NewLine);
-            // NewLine is two characters here, so this holds only when the text ends in a line
-            // break. If no line break has been seen, -1 + 2 equals the length only for a
-            // 1-character message.
-            if (index + 2 == message.Length)
+            // Holds only when the text ends in a line break. If no line break has been seen,
+            // -1 + NewLine.Length equals the length only for a message that short.
+            if (index + Environment.NewLine.Length == message.Length)
             {
                 if (TerminalResponsed != null)
                 {

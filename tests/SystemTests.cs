@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Net.Core.SystemEx;
+using Net.Core.Time;
+using Xunit;
+
+namespace Embedded.Tests
+{
+    public class SystemTests
+    {
+        [Fact]
+        public void PrecisionTimerTicksPeriodicallyUntilStopped()
+        {
+            PrecisionTimer timer = new PrecisionTimer { Period = 10 };
+            int ticks = 0;
+            timer.Tick += (sender, e) => Interlocked.Increment(ref ticks);
+            timer.Start();
+            Thread.Sleep(300);
+            timer.Stop();
+            int stoppedAt = ticks;
+            Assert.InRange(stoppedAt, 15, 40);
+            Thread.Sleep(100);
+            Assert.Equal(stoppedAt, ticks);
+        }
+
+        [Fact]
+        public void PrecisionTimerOneShotTicksOnce()
+        {
+            PrecisionTimer timer = new PrecisionTimer { Mode = TimerMode.OneShot, Period = 20 };
+            int ticks = 0;
+            timer.Tick += (sender, e) => Interlocked.Increment(ref ticks);
+            timer.Start();
+            Thread.Sleep(200);
+            Assert.Equal(1, ticks);
+            Assert.False(timer.IsRunning);
+        }
+
+        [Fact]
+        public void CommandPromptRunsACommand()
+        {
+            Assert.Contains("hello prompt", CommandPromptHandler.Execute("echo hello prompt"));
+        }
+
+        [Fact]
+        public void EventLogCreatesWritesClearsAndDeletes()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-" + Guid.NewGuid().ToString("N")));
+            EventLogHandler handler = new EventLogHandler { LogName = "FctLog", SourceName = "FctSource" };
+            Assert.False(handler.CheckExist());
+            Assert.True(handler.Create());
+            Assert.True(handler.CheckExist());
+            Assert.False(handler.Create());
+
+            handler.Write("board passed", EventLogEntryType.Information, 7);
+            EventLog log = new EventLog("FctLog");
+            Assert.Equal("board passed", log.Entries[0].Message);
+            handler.Clear();
+            Assert.Equal(0, new EventLog("FctLog").Entries.Count);
+
+            handler.Delete();
+            Assert.False(EventLog.Exists("FctLog"));
+        }
+
+        [Fact]
+        public void RegistryWritesReadsCountsAndDeletes()
+        {
+            RegistryHelper registry = new RegistryHelper { SubKey = "SOFTWARE\\EmbeddedTests\\" + Guid.NewGuid().ToString("N") };
+            Assert.Null(registry.Read("Station"));
+            Assert.True(registry.Write("Station", "FCT-3"));
+            Assert.Equal("FCT-3", registry.Read("station"));
+            Assert.Equal(0, registry.GetSubKeyCount());
+            Assert.True(registry.DeleteKey("STATION"));
+            Assert.Equal(string.Empty, registry.Read("Station"));
+        }
+    }
+}
