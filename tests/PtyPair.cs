@@ -14,11 +14,14 @@ namespace Embedded.Tests
         private readonly Process socat;
         private readonly string folder;
 
-        public PtyPair()
+        /// <summary>
+        /// nearLink names the near end (a /dev/ttyUSB* name shows in the port lists).
+        /// </summary>
+        public PtyPair(string nearLink = null)
         {
             folder = Path.Combine(Path.GetTempPath(), "pty-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            Near = Path.Combine(folder, "near");
+            Near = nearLink ?? Path.Combine(folder, "near");
             string farName = Path.Combine(folder, "far");
             socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Near + " pty,raw,echo=0,link=" + farName) { UseShellExecute = false });
             SpinWait.SpinUntil(() => File.Exists(Near) && File.Exists(farName), 5000);
@@ -46,6 +49,7 @@ namespace Embedded.Tests
             Far.Close();
             if (!socat.HasExited) socat.Kill();
             socat.WaitForExit();
+            File.Delete(Near);
             Directory.Delete(folder, true);
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using Net.UI.Text;
 
 namespace Net.UI.Properties
 {

@@ -27,7 +27,7 @@ namespace Net.UI.View.Oscilloscope
 
         private List<Channel> channels = new List<Channel>();
 
-        public GraphicsParameter Parameter;
+        public GraphicsParameter Parameter = new GraphicsParameter();
 
         public bool AutoChannelColor { get; set; } = true;
 
