@@ -13,6 +13,7 @@ namespace Embedded.Tests
     {
         private readonly Process socat;
         private readonly string folder;
+        private readonly SerialPort far;
 
         /// <summary>
         /// nearLink names the near end (a /dev/ttyUSB* name shows in the port lists).
@@ -22,16 +23,25 @@ namespace Embedded.Tests
             folder = Path.Combine(Path.GetTempPath(), "pty-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Near = nearLink ?? Path.Combine(folder, "near");
-            string farName = Path.Combine(folder, "far");
-            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Near + " pty,raw,echo=0,link=" + farName) { UseShellExecute = false });
-            SpinWait.SpinUntil(() => File.Exists(Near) && File.Exists(farName), 5000);
-            Far = new SerialPort(farName, 115200) { ReadTimeout = 3000 };
-            Far.Open();
+            FarName = Path.Combine(folder, "far");
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Near + " pty,raw,echo=0,link=" + FarName) { UseShellExecute = false });
+            SpinWait.SpinUntil(() => File.Exists(Near) && File.Exists(FarName), 5000);
+            far = new SerialPort(FarName, 115200) { ReadTimeout = 3000 };
         }
 
         public string Near { get; private set; }
 
-        public SerialPort Far { get; private set; }
+        public string FarName { get; private set; }
+
+        /// <summary>The far end, opened by the test on first use.</summary>
+        public SerialPort Far
+        {
+            get
+            {
+                if (!far.IsOpen) far.Open();
+                return far;
+            }
+        }
 
         /// <summary>
         /// Reads exactly count bytes from the far end.
@@ -46,7 +56,7 @@ namespace Embedded.Tests
 
         public void Dispose()
         {
-            Far.Close();
+            far.Close();
             if (!socat.HasExited) socat.Kill();
             socat.WaitForExit();
             File.Delete(Near);

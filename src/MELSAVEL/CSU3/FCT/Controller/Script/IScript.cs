@@ -32,8 +32,9 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
         /// </summary>
         void PushReceivedData(byte[] dataArray);
         /// <summary>
-        /// Call repeatedly while it returns NextStep. Terminated means the script ended early and
-        /// Finished means it ran to completion, so stop calling on either.
+        /// Call repeatedly while it returns NextStep. Terminated means the script ended early,
+        /// TimeOut that it ended waiting, and Finished that it ran to completion, so stop calling
+        /// on any of them.
         /// </summary>
         ScriptResult StepOver(params object[] param);
         void Stop();
@@ -65,7 +66,12 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
         /// <summary>
         /// 执行完毕
         /// </summary>
-        Finished
+        Finished,
+
+        /// <summary>
+        /// 等待逾时，如同主动结束
+        /// </summary>
+        TimeOut
     }
 
     /// <summary>
