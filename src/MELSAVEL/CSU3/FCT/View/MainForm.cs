@@ -238,6 +238,8 @@ namespace MELSAVEL.CSU3.FCT.View
             // 
             // MainForm
             // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(796, 666);
             this.Controls.Add(this.paramSetting);
             this.Controls.Add(this.lbTargetDir);
