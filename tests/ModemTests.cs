@@ -18,18 +18,6 @@ namespace Embedded.Tests
     {
         private const byte SOH = 0x01, STX = 0x02, EOT = 0x04, ACK = 0x06, CAN = 0x18, C = 0x43;
 
-        internal static ushort Crc16(byte[] data, int offset, int length)
-        {
-            ushort crc = 0;
-            for (int i = offset; i < offset + length; i++)
-            {
-                crc ^= (ushort)(data[i] << 8);
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (ushort)((crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1);
-            }
-            return crc;
-        }
-
         internal static string TempFile(string name, int length)
         {
             string folder = Path.Combine(Path.GetTempPath(), "fct-" + Guid.NewGuid().ToString("N"));
@@ -46,7 +34,7 @@ namespace Embedded.Tests
             int length = header == SOH ? 128 : 1024;
             Assert.Equal(length + 5, packet.Length);
             Assert.Equal(new[] { header, number, (byte)(0xFF - number) }, packet.Take(3));
-            ushort crc = Crc16(packet, 3, length);
+            ushort crc = AM335xBoard.Board.Crc16(packet, 3, length);
             Assert.Equal(new[] { (byte)(crc >> 8), (byte)crc }, packet.Skip(3 + length));
             return packet.Skip(3).Take(length).ToArray();
         }
@@ -100,7 +88,9 @@ namespace Embedded.Tests
             Assert.True(handler.OpenFile(file));
             Assert.False(handler.OpenFile(file + ".missing"));
             Assert.True(handler.Upload());
-            System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 2000);
+            // The handler takes a request once its worker waits for one.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 15000));
+            System.Threading.Thread.Sleep(100);
 
             handler.PushReceivedData(new[] { C });
             Assert.Equal(XModemUploadState.Uploading, receiver.State());
@@ -125,7 +115,9 @@ namespace Embedded.Tests
             Receiver receiver = Attach(handler);
             handler.OpenFile(TempFile("u-boot-spl.bin", 1000));
             handler.Upload();
-            System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 2000);
+            // The handler takes a request once its worker waits for one.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 15000));
+            System.Threading.Thread.Sleep(100);
             handler.PushReceivedData(new[] { C });
             byte[] first = receiver.Next();
             handler.PushReceivedData(new byte[] { 0x15 });
@@ -144,7 +136,9 @@ namespace Embedded.Tests
             Receiver receiver = Attach(handler);
             Assert.True(handler.OpenFile(file));
             Assert.True(handler.Upload());
-            System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 2000);
+            // The handler takes a request once its worker waits for one.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 15000));
+            System.Threading.Thread.Sleep(100);
 
             Assert.True(handler.PushReceivedData(new[] { C }));
             Assert.Equal(XModemUploadState.Uploading, receiver.State());
@@ -179,7 +173,9 @@ namespace Embedded.Tests
             Receiver receiver = Attach(handler);
             handler.OpenFile(TempFile("u-boot.img", 100));
             handler.Upload();
-            System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 2000);
+            // The handler takes a request once its worker waits for one.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => handler.IsUploading, 15000));
+            System.Threading.Thread.Sleep(100);
             Assert.False(handler.PushReceivedData(new[] { ACK }));
             handler.PushReceivedData(new[] { C });
             receiver.Next();

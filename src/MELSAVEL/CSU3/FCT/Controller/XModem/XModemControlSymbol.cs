@@ -14,7 +14,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
         ETB = 0x17,
         CAN = 0x18,
         CTRLZ = 0x1A,  //^Z
-        CRC = 0x43,//'C'
-        C = 0x43
+        C = 0x43,
+        CRC = 0x43//'C'
     }
 }
