@@ -127,6 +127,9 @@ namespace Embedded.Tests
             {
                 station.Show();
                 Application.DoEvents();
+                // The grid lists the scripts in ScriptType's order.
+                DataGridView grid = UITests.Find<DataGridView>(station, "gvTestProcedure");
+                Assert.Equal(new object[] { "Erase chip memory", "U boot spl", "U boot image", "TI AM3352 image" }, grid.Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value));
                 UITests.Find<ComboBox>(station, "optComName").SelectedItem = "/dev/ttyUSB5";
                 UITests.Find<Button>(station, "btnOpenClose").PerformClick();
                 Assert.Equal("Close", UITests.Find<Button>(station, "btnOpenClose").Text);

@@ -11,7 +11,7 @@ using Net.UI.Option;
 namespace MELSAVEL.CSU3.FCT.View
 {
     /// <summary>
-    /// The station: the serial port, the image folder, the scripts in the board's run order, and
+    /// The station: the serial port, the image folder, the scripts in ScriptType's order, and
     /// a run that steps the enabled scripts one after another.
     /// </summary>
     public class MainForm : Form
@@ -24,7 +24,7 @@ namespace MELSAVEL.CSU3.FCT.View
         {
             InitializeComponent();
 
-            foreach (IScript script in new IScript[] { new UploadUBootSpl(), new UploadUBootImage(), new EraseChip(), new UploadAM3352Image() })
+            foreach (IScript script in new IScript[] { new EraseChip(), new UploadUBootSpl(), new UploadUBootImage(), new UploadAM3352Image() })
             {
                 script.PostMessage += Script_PostMessage;
                 script.ProgressChanged += Script_ProgressChanged;
