@@ -16,7 +16,7 @@ namespace Embedded.Tests
     /// </summary>
     public class ModemTests
     {
-        private const byte SOH = 0x01, STX = 0x02, EOT = 0x04, ACK = 0x06, CAN = 0x18, C = 0x43;
+        private const byte SOH = 0x01, STX = 0x02, EOT = 0x04, ACK = 0x06, NAK = 0x15, CAN = 0x18, C = 0x43;
 
         internal static string TempFile(string name, int length)
         {
@@ -128,7 +128,7 @@ namespace Embedded.Tests
         }
 
         [Fact]
-        public void YModemSendsNameSizeBlocksAndTheClosingBlock()
+        public void YModemSendsNameSizeBlocksAndTheClosingBlockResendingANakedBlock()
         {
             string file = TempFile("u-boot.img", 2500);
             byte[] data = File.ReadAllBytes(file);
@@ -153,7 +153,14 @@ namespace Embedded.Tests
             List<byte> received = new List<byte>();
             for (byte block = 1; block <= 3; block++)
             {
-                received.AddRange(Payload(receiver.Next(), STX, block));
+                byte[] packet = receiver.Next();
+                if (block == 2)
+                {
+                    // A NAK brings the same block again, and its ACK moves the upload on.
+                    handler.PushReceivedData(new[] { NAK });
+                    Assert.Equal(packet, receiver.Next());
+                }
+                received.AddRange(Payload(packet, STX, block));
                 handler.PushReceivedData(new[] { ACK });
             }
             Assert.Equal(data, received.Take(2500));

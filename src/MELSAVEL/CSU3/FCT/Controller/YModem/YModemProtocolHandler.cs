@@ -152,9 +152,11 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                 result = false;
             }
 
-            // The stage drops to Silence after every byte, so one ACK is matched only once. The
-            // main loop sets a stage again when it sends the next packet.
-            _stage = YModemStage.Silence;
+            // The stage drops to Silence after every byte but a NAK, so one ACK is matched only
+            // once. The main loop sets a stage again when it sends the next packet; after a NAK
+            // it sends the same packet again, whose ACK is matched under the stage it kept.
+            if (tempByte != (byte)XModemControlSymbol.NAK)
+                _stage = YModemStage.Silence;
             return result;
         }
 
