@@ -71,8 +71,10 @@ namespace Embedded.Tests
             Assert.True(registry.Write("Station", "FCT-3"));
             Assert.Equal("FCT-3", registry.Read("station"));
             Assert.Equal(0, registry.GetSubKeyCount());
-            Assert.True(registry.DeleteKey("STATION"));
+            Assert.True(registry.DeleteKey("Station"));
             Assert.Equal(string.Empty, registry.Read("Station"));
+            Assert.True(registry.DeleteSubKeyTree());
+            Assert.Null(registry.BaseRegistryKey.OpenSubKey(registry.SubKey));
         }
     }
 }

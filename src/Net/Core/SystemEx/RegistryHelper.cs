@@ -120,7 +120,7 @@ namespace Net.Core.SystemEx
                 using (RegistryKey sk1 = rk.CreateSubKey(subKey))
                 {
                     if (sk1 != null)
-                        sk1.DeleteValue(KeyName);
+                        sk1.DeleteValue(KeyName.ToUpper());
                     return true;
                 }
             }
@@ -143,7 +143,7 @@ namespace Net.Core.SystemEx
                 using (RegistryKey sk1 = rk.CreateSubKey(subKey))
                 {
                     if (sk1 != null)
-                        sk1.DeleteSubKeyTree(subKey);
+                        rk.DeleteSubKeyTree(subKey);
                     return true;
                 }
             }
