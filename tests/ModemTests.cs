@@ -103,6 +103,9 @@ namespace Embedded.Tests
             Assert.Equal(data, received.Take(300));
             Assert.All(received.Skip(300), b => Assert.Equal(0x1A, b));
             Assert.Equal(new byte[] { EOT }, receiver.Next());
+            // A receiver that NAKs the EOT gets the EOT again.
+            handler.PushReceivedData(new[] { NAK });
+            Assert.Equal(new byte[] { EOT }, receiver.Next());
             handler.PushReceivedData(new[] { ACK });
             Assert.Equal(XModemUploadState.EOT, receiver.State());
             Assert.Equal(new[] { 42, 85 }, receiver.Progress);
@@ -146,14 +149,15 @@ namespace Embedded.Tests
             Assert.Equal("u-boot.img\02500\0", Encoding.ASCII.GetString(pathName, 0, 16));
             Assert.All(pathName.Skip(16), b => Assert.Equal(0, b));
             handler.PushReceivedData(new[] { ACK });
-            // Block 0 goes out again after its ACK.
-            Assert.Equal(pathName, Payload(receiver.Next(), SOH, 0));
-            handler.PushReceivedData(new[] { ACK });
 
             List<byte> received = new List<byte>();
             for (byte block = 1; block <= 3; block++)
             {
                 byte[] packet = receiver.Next();
+                // The receiver's 'C' after block 0 comes while block 1 waits for its ACK, and
+                // changes nothing.
+                if (block == 1)
+                    Assert.False(handler.PushReceivedData(new[] { C }));
                 if (block == 2)
                 {
                     // A NAK brings the same block again, and its ACK moves the upload on.
@@ -171,6 +175,32 @@ namespace Embedded.Tests
             handler.PushReceivedData(new[] { ACK });
             Assert.Equal(XModemUploadState.Finish, receiver.State());
             Assert.Equal(new[] { 0, 41, 81 }, receiver.Progress);
+        }
+
+        [Fact]
+        public void ModemsReportASendThatThrowsAsCancel()
+        {
+            XModemProtocolHandler xModem = new XModemProtocolHandler(XModemMode.CRC);
+            YModemProtocolHandler yModem = new YModemProtocolHandler();
+            Receiver xReceiver = Attach(xModem), yReceiver = Attach(yModem);
+            // A TransmitData handler that throws, as one writing to a closed port does.
+            xModem.TransmitData += data => { throw new IOException("The port is closed."); };
+            yModem.TransmitData += data => { throw new IOException("The port is closed."); };
+            xModem.OpenFile(TempFile("u-boot-spl.bin", 300));
+            yModem.OpenFile(TempFile("u-boot.img", 300));
+            xModem.Upload();
+            yModem.Upload();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => xModem.IsUploading && yModem.IsUploading, 15000));
+            System.Threading.Thread.Sleep(100);
+
+            xModem.PushReceivedData(new[] { C });
+            yModem.PushReceivedData(new[] { C });
+            foreach (Receiver receiver in new[] { xReceiver, yReceiver })
+            {
+                Assert.Equal(XModemUploadState.Uploading, receiver.State());
+                Assert.Equal(XModemUploadState.Cancel, receiver.State());
+            }
+            Assert.False(xModem.IsUploading || yModem.IsUploading);
         }
 
         [Fact]

@@ -147,6 +147,8 @@ namespace Embedded.Tests
                 power.Join();
 
                 Assert.Contains("Sequence passed.", log.Text);
+                // The image script has closed its TFTP server's port.
+                Assert.True(TftpServerTests.IsClosed(69));
                 foreach (string file in new[] { "u-boot-spl.bin", "u-boot.img" })
                     Assert.Equal(File.ReadAllBytes(Path.Combine(images, file)), File.ReadAllBytes(Path.Combine(uart, file)));
                 foreach (string file in new[] { "MLO", "u-boot.img", "am335x-evm.dtb", "zimage", "ramdisk.gz", "FactoryConfig.bin" })

@@ -50,6 +50,25 @@ namespace Embedded.Tests
             }
         }
 
+        /// <summary>
+        /// A request to a closed port is refused at once; a server, which answers from a port of
+        /// its own that this connected client does not hear, leaves it to time out.
+        /// </summary>
+        internal static bool IsClosed(int port)
+        {
+            using (UdpClient client = new UdpClient())
+            {
+                client.Client.ReceiveTimeout = 2000;
+                client.Connect(IPAddress.Loopback, port);
+                byte[] request = new byte[] { 0, 1 }.Concat(Encoding.ASCII.GetBytes("none\0octet\0")).ToArray();
+                client.Send(request, request.Length);
+                IPEndPoint from = null;
+                try { client.Receive(ref from); }
+                catch (SocketException e) { return e.SocketErrorCode == SocketError.ConnectionRefused; }
+                return false;
+            }
+        }
+
         [Fact]
         public void ServesFilesUnderItsRootAndRefusesOthers()
         {
@@ -66,7 +85,9 @@ namespace Embedded.Tests
             Assert.True(server.Start());
             Assert.True(server.Start());
 
-            Assert.Equal(image, Transfer(port, 1, "zimage"));
+            // Another reader holds the image open, as a second client reading it at once would.
+            using (File.OpenRead(Path.Combine(root, "zimage")))
+                Assert.Equal(image, Transfer(port, 1, "zimage"));
             byte[] upload = image.Take(1024).ToArray();
             Transfer(port, 2, "log.bin", upload);
             System.Threading.SpinWait.SpinUntil(() => { lock (states) return states.Contains("Finished log.bin"); }, 3000);
@@ -74,11 +95,27 @@ namespace Embedded.Tests
 
             Assert.Equal("TFTP error 2", Assert.Throws<InvalidOperationException>(() => Transfer(port, 1, "../outside")).Message);
             Assert.Equal("TFTP error 2", Assert.Throws<InvalidOperationException>(() => Transfer(port, 2, "../outside", upload)).Message);
+            // A sibling folder whose name begins with the root's name lies outside the root too.
+            string sibling = root + "-other";
+            Directory.CreateDirectory(sibling);
+            File.WriteAllBytes(Path.Combine(sibling, "secret"), upload);
+            string climb = "../" + Path.GetFileName(sibling) + "/";
+            Assert.Equal("TFTP error 2", Assert.Throws<InvalidOperationException>(() => Transfer(port, 1, climb + "secret")).Message);
+            Assert.Equal("TFTP error 2", Assert.Throws<InvalidOperationException>(() => Transfer(port, 2, climb + "log.bin", upload)).Message);
+            Assert.False(File.Exists(Path.Combine(sibling, "log.bin")));
             Assert.Equal("TFTP error 1", Assert.Throws<InvalidOperationException>(() => Transfer(port, 1, "missing")).Message);
             Assert.Equal("TFTP error 6", Assert.Throws<InvalidOperationException>(() => Transfer(port, 2, "zimage", upload)).Message);
             Assert.Equal(image, File.ReadAllBytes(Path.Combine(root, "zimage")));
             lock (states)
                 Assert.Subset(new HashSet<string>(states), new HashSet<string> { "ReadRequest zimage", "InProgress zimage", "Finished zimage", "WriteRequest log.bin", "Cancelling ../outside", "Cancelling missing" });
+
+            // Stop closes the socket, and Start serves again.
+            Assert.False(IsClosed(port));
+            server.Stop();
+            Assert.True(IsClosed(port));
+            Assert.True(server.Start());
+            Assert.Equal(image, Transfer(port, 1, "zimage"));
+            server.Stop();
 
             Assert.False(new TFTPServer(IPAddress.Loopback, port).Start());
         }

@@ -82,7 +82,7 @@ namespace Tftp.Net
         void Cancel(TftpErrorPacket reason);
     }
 
-    public class TftpServer
+    public class TftpServer : IDisposable
     {
         public const int DEFAULT_SERVER_PORT = 69;
 
@@ -109,6 +109,15 @@ namespace Tftp.Net
             socket = new UdpClient(localEndPoint);
             Thread thread = new Thread(Listen) { IsBackground = true, Name = "TFTP server" };
             thread.Start();
+        }
+
+        /// <summary>
+        /// Stops listening and closes the server's socket.
+        /// </summary>
+        public void Dispose()
+        {
+            if (socket != null)
+                socket.Close();
         }
 
         private void Listen()

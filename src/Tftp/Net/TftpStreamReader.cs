@@ -23,8 +23,9 @@ namespace Tftp.Net
         public ushort ReadUInt16()
         {
             // Network order puts the high byte first: bytes 0x01 0x02 give 0x0102, which is 258.
-            var msb = this.stream.ReadByte();
-            var lsb = this.stream.ReadByte();
+            // ReadByte throws at the end of the stream, so a missing byte is never read as 0xFF.
+            var msb = this.ReadByte();
+            var lsb = this.ReadByte();
 
             // Result is in Big Endian!   
             return (ushort)(((byte)msb << 8) | (byte)lsb);

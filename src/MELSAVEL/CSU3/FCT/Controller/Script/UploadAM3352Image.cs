@@ -99,6 +99,9 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
                     return ScriptResult.NextStep;
 
                 case OpState.Downloaded:
+                    // The board has its images; the TFTP server's socket is closed until the next
+                    // run starts it again.
+                    this._server.Stop();
                     this._timeoutCounter.Stop();
                     this._timeoutCounter.Reset();
                     this._timeoutCounter.Start();
@@ -108,7 +111,10 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
 
                 case OpState.Downloading:
                     if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_DOWMLOAD_FINISH)
+                    {
+                        this._server.Stop();
                         return ScriptResult.TimeOut;
+                    }
 
                     return ScriptResult.NextStep;
 
@@ -165,19 +171,28 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
 
                 case OpState.Wait4BootMode:
                     if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_INTO_BOOT_MODE)
+                    {
+                        this._server.Stop();
                         return ScriptResult.TimeOut;
+                    }
 
                     return ScriptResult.NextStep;
 
                 case OpState.Wait4Download:
                     if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_DOWMLOAD_HINT)
+                    {
+                        this._server.Stop();
                         return ScriptResult.TimeOut;
+                    }
 
                     return ScriptResult.NextStep;
 
                 case OpState.Wait4StopAutobootHint:
                     if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_STOP_AUTOBOOT_HINT)
+                    {
+                        this._server.Stop();
                         return ScriptResult.TimeOut;
+                    }
 
                     return ScriptResult.NextStep;
 
@@ -201,6 +216,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
         public void Stop()
         {
             this._state = OpState.Terminated;
+            this._server.Stop();
         }
 
         private void CheckHintStrings(string text)

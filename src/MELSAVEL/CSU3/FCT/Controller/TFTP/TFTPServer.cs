@@ -18,6 +18,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.TFTP
         public event StateChangedEventHandler StateChanged;
 
         private TftpServer _server = null;
+        private IPEndPoint _localEndPoint = new IPEndPoint(IPAddress.Any, TftpServer.DEFAULT_SERVER_PORT);
 
         public string RootDir { get; set; }
 
@@ -33,6 +34,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.TFTP
             this._server = new TftpServer(localAddress, port);
             this._server.ReadRequested += Server_ReadRequested;
             this._server.WriteRequested += Server_WriteRequested;
+            this._localEndPoint = new IPEndPoint(localAddress, port);
         }
 
         public bool Start()
@@ -45,14 +47,26 @@ namespace MELSAVEL.CSU3.FCT.Controller.TFTP
             return true;
         }
 
+        /// <summary>
+        /// Closes the server's socket. A stopped Tftp.Net server does not start again, so a new
+        /// one on the same address waits for the next Start.
+        /// </summary>
+        public void Stop()
+        {
+            this._server.Dispose();
+            this._server = new TftpServer(this._localEndPoint.Address, this._localEndPoint.Port);
+            this._server.ReadRequested += Server_ReadRequested;
+            this._server.WriteRequested += Server_WriteRequested;
+        }
+
         private void Server_WriteRequested(ITftpTransfer transfer, EndPoint client)
         {
             // The client's file name is joined to RootDir and the full path is then checked for
-            // the RootDir prefix. This rejects names such as "..\x" that resolve outside the
-            // directory.
+            // the RootDir prefix with its separator. This rejects names such as "..\x" that
+            // resolve outside the directory, or into a sibling whose name begins with RootDir's.
             string fileName = Path.Combine(this.RootDir, transfer.Filename);
 
-            if (!new FileInfo(fileName).FullName.StartsWith(this.RootDir, StringComparison.InvariantCultureIgnoreCase))
+            if (!new FileInfo(fileName).FullName.StartsWith(this.RootDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
             {
                 CancelTransfer(transfer, TftpErrorPacket.AccessViolation);
             }
@@ -76,7 +90,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.TFTP
             string fileName = Path.Combine(this.RootDir, transfer.Filename);
             FileInfo file = new FileInfo(fileName);
 
-            if (!file.FullName.StartsWith(this.RootDir, StringComparison.InvariantCultureIgnoreCase))
+            if (!file.FullName.StartsWith(this.RootDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
                 CancelTransfer(transfer, TftpErrorPacket.AccessViolation);
             else if (!file.Exists)
                 CancelTransfer(transfer, TftpErrorPacket.FileNotFound);
@@ -84,7 +98,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.TFTP
             {
                 OutputTransferStatus(TFTPState.ReadRequest, transfer, "Accepting request from " + client);
 
-                Stream stream = new FileStream(file.FullName, FileMode.Open);
+                Stream stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read);
                 StartTransfer(transfer, stream);
             }
         }

@@ -136,7 +136,8 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
                     }
                     else if (this._ackType == AcknowledgeType.NAK)
                     {
-                        buff = this._packetBuilder.Create(this._dataArray, this._dataOffset, this._payloadSize, this._packetNum);
+                        // A NAK of the EOT asks for the EOT again, not for the last block.
+                        buff = this._isEOT ? this._packetBuilder.CreateEOT() : this._packetBuilder.Create(this._dataArray, this._dataOffset, this._payloadSize, this._packetNum);
                     }
                     else if (this._ackType == AcknowledgeType.CAN)
                     {
@@ -191,9 +192,14 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
             e.Result = this._uploadState;
         }
 
+        /// <summary>
+        /// A worker that threw (a TransmitData handler that failed, say) has no result: the upload
+        /// is reported as Cancel and is no longer running.
+        /// </summary>
         private void _mainThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            XModemUploadState res = (XModemUploadState)(e.Result);
+            this._isUploading = false;
+            XModemUploadState res = (e.Error != null) ? XModemUploadState.Cancel : (XModemUploadState)(e.Result);
             this.StateUpdated?.Invoke(res);
         }
 
@@ -375,7 +381,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
 
                 // Example: offset 256 of 300 gives 85. The percentage is taken from the start of
                 // the block about to be sent.
-                int progressval = (int)(Math.Round((double)(this._dataOffset * 100) / this._dataArray.Length, 1));
+                int progressval = (int)(Math.Round((double)this._dataOffset * 100 / this._dataArray.Length, 1));
                 this.ProgressChanged?.Invoke(progressval);
 
                 return true;

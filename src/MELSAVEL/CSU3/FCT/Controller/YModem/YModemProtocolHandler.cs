@@ -152,11 +152,8 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                 result = false;
             }
 
-            // The stage drops to Silence after every byte but a NAK, so one ACK is matched only
-            // once. The main loop sets a stage again when it sends the next packet; after a NAK
-            // it sends the same packet again, whose ACK is matched under the stage it kept.
-            if (tempByte != (byte)XModemControlSymbol.NAK)
-                _stage = YModemStage.Silence;
+            // The stage is left to the main loop, the one thread that sets it: a byte that fits no
+            // state, such as the receiver's 'C' after block 0, changes nothing.
             return result;
         }
 
@@ -247,7 +244,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
             {
                 CheckEOF(); //檢查檔案的底取得傳送的長度是否是最後的資料
                 // Gives the percent of bytes already sent, e.g. offset 2048 of 10240 gives 20.
-                int progress = (int)Math.Round((double)(_dataOffset * 100) / (double)_dataArray.Length, 1);
+                int progress = (int)Math.Round((double)_dataOffset * 100 / (double)_dataArray.Length, 1);
                 ProgressChanged?.Invoke(progress);
                 return true;
             }
@@ -283,6 +280,11 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                     // next packet has been sent.
                     _timeoutCounter.Stop();
                     _timeoutCounter.Reset();
+                    // The stage drops to Silence on every reply but a NAK, so one ACK is matched
+                    // only once; each packet sent below sets its own stage, and after a NAK the
+                    // same packet goes again, its ACK matched under the stage it kept.
+                    if (_ackType != AcknowledgeType.NAK)
+                        _stage = YModemStage.Silence;
 
                     if (_ackType == AcknowledgeType.Request)
                     {
@@ -290,12 +292,9 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                         _stage = YModemStage.PathName;
                         StateUpdated?.Invoke(XModemUploadState.Uploading);
                     }
-                    else if(_ackType == AcknowledgeType.ACK_PATHNAME)
+                    else if(_ackType == AcknowledgeType.ACK_PATHNAME || _ackType == AcknowledgeType.ACK_BODY)
                     {
-                        _stage = YModemStage.Body;
-                    }
-                    else if(_ackType == AcknowledgeType.ACK_BODY)
-                    {
+                        // The ACK of block 0 brings the first data block, numbered 1 at offset 0.
                         CountPacketNum();
                         if (NextPayload())
                         {
@@ -380,11 +379,13 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
         }
 
         /// <summary>
-        /// Reports the final state the loop set, such as Finish, Cancel or a timeout.
+        /// Reports the final state the loop set, such as Finish, Cancel or a timeout. A loop that
+        /// threw (a TransmitData handler that failed, say) is reported as Cancel.
         /// </summary>
         private void MainThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            StateUpdated?.Invoke((XModemUploadState)e.Result);
+            _isUploading = false;
+            StateUpdated?.Invoke(e.Error != null ? XModemUploadState.Cancel : (XModemUploadState)e.Result);
         }
     }
 }
