@@ -75,6 +75,20 @@ namespace Embedded.Tests
             Assert.Equal(time, parsed.DateTime);
             Assert.Equal("03/09/2024 14:05:07.089", parsed.DateTimeText);
             Assert.False(CP56Time2a.Parse(data, 1, 6, out parsed));
+
+            // A machine whose culture writes the day first reads the same timestamp.
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+            try
+            {
+                time = new DateTime(2024, 3, 13, 14, 5, 7, 89);
+                Assert.True(CP56Time2a.Parse(CP56Time2a.Create(time), 0, 7, out parsed));
+                Assert.Equal(time, parsed.DateTime);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -84,11 +98,14 @@ namespace Embedded.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
             File.WriteAllText(Path.Combine(folder, "b.bin"), "b");
+            // Neither a file without an extension nor one whose extension is part of ".txt" is one.
+            File.WriteAllText(Path.Combine(folder, "d"), "d");
+            File.WriteAllText(Path.Combine(folder, "e.tx"), "e");
             using (FileHandler handler = new FileHandler(folder))
             {
                 Assert.Equal(new[] { "a.txt" }, handler.GetFiles(".txt"));
                 handler.CopyTo(Path.Combine(folder, "a.txt"), Path.Combine(folder, "c.txt"));
-                Assert.Equal(new[] { "a.txt", "b.bin", "c.txt" }, handler.GetFiles().OrderBy(f => f).ToArray());
+                Assert.Equal(new[] { "a.txt", "b.bin", "c.txt", "d", "e.tx" }, handler.GetFiles().OrderBy(f => f).ToArray());
             }
             Directory.Delete(folder, true);
         }

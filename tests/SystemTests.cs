@@ -23,6 +23,15 @@ namespace Embedded.Tests
             Assert.InRange(stoppedAt, 15, 40);
             Thread.Sleep(100);
             Assert.Equal(stoppedAt, ticks);
+
+            // Disposing it as an IDisposable, as a using block or a container does, stops it too.
+            timer.Start();
+            ((IDisposable)timer).Dispose();
+            stoppedAt = ticks;
+            Thread.Sleep(100);
+            int disposedAt = ticks;
+            timer.Stop(); // a timer left running would outlive the test run
+            Assert.Equal(stoppedAt, disposedAt);
         }
 
         [Fact]
@@ -41,6 +50,12 @@ namespace Embedded.Tests
         public void CommandPromptRunsACommand()
         {
             Assert.Contains("hello prompt", CommandPromptHandler.Execute("echo hello prompt"));
+
+            // A command that writes more to standard error than a pipe holds still ends.
+            System.Threading.Tasks.Task<string> noisy = System.Threading.Tasks.Task.Run(() =>
+                CommandPromptHandler.Execute("head -c 200000 /dev/zero | tr '\\0' x >&2; echo done"));
+            Assert.True(noisy.Wait(10000));
+            Assert.Contains("done", noisy.Result);
         }
 
         [Fact]
@@ -68,6 +83,9 @@ namespace Embedded.Tests
         {
             RegistryHelper registry = new RegistryHelper { SubKey = "SOFTWARE\\EmbeddedTests\\" + Guid.NewGuid().ToString("N") };
             Assert.Null(registry.Read("Station"));
+            // Counting the subkeys of a key that does not exist yet creates no key.
+            Assert.Equal(0, registry.GetSubKeyCount());
+            Assert.Null(registry.BaseRegistryKey.OpenSubKey(registry.SubKey));
             Assert.True(registry.Write("Station", "FCT-3"));
             Assert.Equal("FCT-3", registry.Read("station"));
             Assert.Equal(0, registry.GetSubKeyCount());

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -31,7 +32,7 @@ namespace Net.Core.Data
             switch (pointType)
             {
                 case DecimalPointType.Zero:
-                    return string.Format("{0}", (int)value);
+                    return string.Format("{0:0}", value);
                 case DecimalPointType.One:
                     return string.Format("{0:0.0}", value);
                 case DecimalPointType.Two:
@@ -96,7 +97,7 @@ namespace Net.Core.Data
         {
             int count = length;
             StringBuilder builder = new StringBuilder();
-            for (int i = bitArray.Length - 1; i >= 0; i--)
+            for (int i = count - 1; i >= 0; i--)
             {
                 builder.Append(bitArray.Get(i) ? "1" : "0");
             }
@@ -122,7 +123,8 @@ namespace Net.Core.Data
             if (bitmap != null)
             {
                 MemoryStream ms = new MemoryStream();
-                bitmap.Save(ms, bitmap.RawFormat);
+                // A bitmap made in memory has no encoder of its own format, so it is saved as PNG.
+                bitmap.Save(ms, bitmap.RawFormat.Guid == ImageFormat.MemoryBmp.Guid ? ImageFormat.Png : bitmap.RawFormat);
                 bitmapByteArray = ms.ToArray();
             }
             return bitmapByteArray;

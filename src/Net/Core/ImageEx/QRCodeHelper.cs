@@ -23,7 +23,10 @@ namespace Net.Core.ImageEx
                     Margin = 0
                 }
             };
-            return new Bitmap(barcodeWriter.Write(code));
+            using (Bitmap bitmap = barcodeWriter.Write(code))
+            {
+                return new Bitmap(bitmap);
+            }
         }
     }
 }

@@ -18,6 +18,9 @@ namespace Net.Core.SystemEx
                 pro.StartInfo.RedirectStandardError = true;
                 pro.StartInfo.CreateNoWindow = true;
                 pro.Start();
+                // Standard error is read in the background, so a command that writes much of it
+                // never blocks on a full pipe while standard output is read to its end.
+                pro.BeginErrorReadLine();
                 pro.StandardInput.WriteLine(cmd);
                 pro.StandardInput.WriteLine("exit");
                 string cmdResult = pro.StandardOutput.ReadToEnd();

@@ -47,7 +47,7 @@ namespace Net.Core.SystemEx
             fileContainer.Clear();
             foreach (FileInfo file in fileArray)
             {
-                if (extesnsion.Contains(file.Extension))
+                if (file.Extension == extesnsion)
                 {
                     fileContainer.Add(file.Name);
                 }
@@ -85,7 +85,7 @@ namespace Net.Core.SystemEx
 
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && fileContainer != null)
             {
                 fileContainer.Clear();
             }

@@ -163,7 +163,7 @@ namespace Net.Core.SystemEx
             try
             {
                 RegistryKey rk = baseRegistryKey;
-                using (RegistryKey sk1 = rk.CreateSubKey(subKey))
+                using (RegistryKey sk1 = rk.OpenSubKey(subKey))
                 {
                     if (sk1 != null)
                         return sk1.SubKeyCount;

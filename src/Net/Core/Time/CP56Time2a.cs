@@ -85,7 +85,8 @@ namespace Net.Core.Time
                 millisecond);
 
             DateTime parseDateTime;
-            bool result = DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out parseDateTime);
+            // The text is month first whatever the machine's culture, so it is read as such.
+            bool result = DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out parseDateTime);
             if (result)
             {
                 outCp56Time2a = new CP56Time2a();

@@ -349,6 +349,13 @@ namespace Net.Core.Time
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            // Disposing through IDisposable or a container stops the multimedia timer, as
+            // Dispose() does.
+            if (disposing && this.IsRunning)
+            {
+                Stop();
+            }
+
             if (disposing && (components != null))
             {
                 components.Dispose();
