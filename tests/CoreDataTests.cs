@@ -118,6 +118,8 @@ namespace Embedded.Tests
             Assert.Equal(8, SerialDataBits.Parse("8").Value);
             Assert.Equal(Parity.Even, SerialParity.Parse("Even").Value);
             Assert.Equal(StopBits.One, SerialStopBits.Parse("1").Value);
+            // A serial port takes every listed stop bits value.
+            Assert.All(SerialStopBits.List, stopBits => new SerialPort().StopBits = stopBits.Value);
             Assert.Throws<Exception>(() => SerialBaudRate.Parse("4800"));
             Assert.Throws<Exception>(() => SerialParity.Parse("even"));
         }

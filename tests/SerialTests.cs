@@ -59,13 +59,46 @@ namespace Embedded.Tests
 
                 Assert.True(provider.Close());
                 Assert.Equal(SyncCommStatus.Closed, status.Last());
+
+                // Silence reached through the wait-time sends ends after its period too.
+                SyncCommProvider quiet = new SyncCommProvider(5) { TxSilenceEnable = true };
+                quiet.Open(pty.Near, 115200);
+                for (int i = 0; i < 50; i++)
+                    Assert.False(quiet.SendWaitTimeReceive(new byte[] { 5 }, 1, out received));
+                Thread.Sleep(1100);
+                pty.Far.DiscardInBuffer();
+                Assert.False(quiet.SendWaitTimeReceive(new byte[] { 6 }, 1, out received));
+                Assert.False(quiet.SendWaitTimeReceive(new byte[] { 7 }, 1, out received));
+                Assert.Equal(new byte[] { 7 }, pty.ReadFar(1));
+                quiet.Close();
+            }
+        }
+
+        /// <summary>
+        /// A queue of posts, as a window's thread has: a BackgroundWorker's completion waits in it
+        /// until Run.
+        /// </summary>
+        private class QueuedContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> posts = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state) { posts.Add(() => d(state)); }
+
+            public void Run()
+            {
+                Action post;
+                while (posts.TryTake(out post, 500)) post();
             }
         }
 
         [Fact]
         public void HalfSyncCommHandlerDeliversWhatTheFarEndWrites()
         {
+            QueuedContext context = new QueuedContext();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
             using (PtyPair pty = new PtyPair())
+            try
             {
                 HalfSyncCommHandler handler = new HalfSyncCommHandler();
                 BlockingCollection<SyncCommStatus> status = new BlockingCollection<SyncCommStatus>();
@@ -82,8 +115,24 @@ namespace Embedded.Tests
                 while (all.Length < 4 && data.TryTake(out text, 3000)) all.Append(text);
                 Assert.Equal("ping", all.ToString());
 
-                handler.Close();
+                // Opening it again, as with other settings, closes and opens the port before the
+                // cancelled reader's completion has run; the new session still gets a reader.
+                handler.Open(pty.Near, 115200);
+                context.Run();
                 Assert.True(status.TryTake(out state, 3000)); Assert.Equal(SyncCommStatus.Closed, state);
+                Assert.True(status.TryTake(out state, 3000)); Assert.Equal(SyncCommStatus.Opened, state);
+                pty.Far.Write("pong");
+                all.Clear();
+                while (all.Length < 4 && data.TryTake(out text, 3000)) all.Append(text);
+                Assert.Equal("pong", all.ToString());
+
+                handler.Close();
+                context.Run();
+                Assert.True(status.TryTake(out state, 3000)); Assert.Equal(SyncCommStatus.Closed, state);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
 
@@ -104,14 +153,24 @@ namespace Embedded.Tests
                 // Mono never raises SerialPort.DataReceived: the test does the host's part.
                 AsynCommTerminal terminal = (AsynCommTerminal)typeof(AtCommandHandler)
                     .GetField("asynComProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(handler);
+                // A chunk that leaves no text and no line break is no response.
+                pty.Far.Write("\r");
+                Thread.Sleep(100);
+                terminal.OnDataReceived(null, null);
                 pty.Far.Write("O");
                 Thread.Sleep(100);
                 terminal.OnDataReceived(null, null);
                 Assert.Empty(responses);
+                // A longer receive buffer asked for while the port is open loses no data.
+                terminal.RxBufferLength = 4096;
                 pty.Far.Write("K\r\n");
                 Thread.Sleep(100);
                 terminal.OnDataReceived(null, null);
                 Assert.Equal(new[] { "OK" + Environment.NewLine }, responses);
+
+                // Bytes go out as given, those above 0x7F too.
+                terminal.Send(new byte[] { 0xA5, 0x0D }, 2);
+                Assert.Equal(new byte[] { 0xA5, 0x0D }, pty.ReadFar(2));
 
                 handler.CloseTerminal();
                 Assert.False(handler.IsCommReady);

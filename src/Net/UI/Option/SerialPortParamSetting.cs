@@ -85,7 +85,7 @@ namespace Net.UI.Option
             this.optBaudRate.SelectedIndex = 8;
             this.optDataBits.SelectedIndex = 3;
             this.optParity.SelectedIndex = 0;            
-            this.optStopBits.SelectedIndex = 1;
+            this.optStopBits.SelectedIndex = 0;
 
             this.btnOpenClose.Click += this.BtnOpenClose_Click;
         }

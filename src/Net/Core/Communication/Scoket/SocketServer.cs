@@ -50,7 +50,10 @@ namespace Net.Core.Communication.Scoket
             // Blocks the caller for about 500 ms, because the condition never becomes true. This
             // gives agents time to finish closing before the list drops them.
             SpinWait.SpinUntil(() => false, 500);
-            socketAgentList.Clear();
+            lock (socketAgentList)
+            {
+                socketAgentList.Clear();
+            }
             // Closing the listening socket makes a pending Accept throw, which ends the accept
             // thread.
             DestroySocket();
@@ -105,7 +108,10 @@ namespace Net.Core.Communication.Scoket
         /// </summary>
         public SocketAgent[] GetAgents()
         {
-            return this.socketAgentList.ToArray();
+            lock (this.socketAgentList)
+            {
+                return this.socketAgentList.ToArray();
+            }
         }
 
         private void ThrowException(object sender, string message) { if (ExceptionMessageThrown != null) ExceptionMessageThrown(sender, message); }
@@ -171,6 +177,12 @@ namespace Net.Core.Communication.Scoket
                 }
                 catch (Exception ex)
                 {
+                    // The socket that failed to bind or listen is closed at once.
+                    if (majorSocket != null)
+                    {
+                        majorSocket.Close();
+                        majorSocket = null;
+                    }
                     ThrowException(this, ex.Message);
                 }
 
@@ -239,7 +251,10 @@ namespace Net.Core.Communication.Scoket
                 socketAgent.ConnectionStatusNotifid += OnConnectNotified;
                 socketAgent.DataReceived += OnDataReceived;
                 socketAgent.ExceptionMessageThrown += OnExceptionMessageThrown;
-                socketAgentList.Add(socketAgent);
+                lock (socketAgentList)
+                {
+                    socketAgentList.Add(socketAgent);
+                }
             }
             return index;
         }
@@ -264,8 +279,16 @@ namespace Net.Core.Communication.Scoket
             if (socket != null)
             {
                 // Assigns the client to the agent chosen by SearchAgentServer before this thread
-                // started.
-                socketAgentList[socketAgentIndex].AssignAgent(socket);//分配給空閒Agent
+                // started. A Close or Listen that has cleared the list meanwhile turns it away.
+                lock (socketAgentList)
+                {
+                    if (socketAgentIndex >= socketAgentList.Count)
+                    {
+                        socket.Close();
+                        return;
+                    }
+                    socketAgentList[socketAgentIndex].AssignAgent(socket);//分配給空閒Agent
+                }
                 ServerWaitAccept();
             }
         }

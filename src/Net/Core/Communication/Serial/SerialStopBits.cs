@@ -6,7 +6,7 @@ namespace Net.Core.Communication.Serial
 {
     /// <summary>
     /// Pairs a display text with a StopBits value so a UI list can show the text and map it back
-    /// through Parse.
+    /// through Parse. None, which a SerialPort refuses, is not listed.
     /// </summary>
     public class SerialStopBits
     {
@@ -23,7 +23,6 @@ namespace Net.Core.Communication.Serial
         {
             get
             {
-                yield return None;
                 yield return One;
                 yield return OnePointFive;
                 yield return Two;
@@ -34,7 +33,6 @@ namespace Net.Core.Communication.Serial
         {
             get
             {
-                yield return None.Text;
                 yield return One.Text;
                 yield return OnePointFive.Text;
                 yield return Two.Text;

@@ -108,15 +108,13 @@ namespace Net.Core.Communication.Serial.Async
                 // this one is sent.
                 serialPort.DiscardInBuffer();
                 serialPort.DiscardOutBuffer();
-                // Each byte is written as its own ASCII string with a 10 ms pause between writes.
-                // A 10-byte command therefore takes at least 100 ms, and bytes above 0x7F are not
-                // sent as-is.
-                string[] sendLines = ToAsciiStringArray(buffer, length);
-                foreach (string item in sendLines)
+                // Each byte is written on its own, as given, with a 10 ms pause between writes. A
+                // 10-byte command therefore takes at least 100 ms.
+                for (int i = 0; i < length; i++)
                 {
                     lock (serialPort)
                     {
-                        serialPort.Write(item);
+                        serialPort.Write(buffer, i, 1);
                     }
                     SpinWait.SpinUntil(() => false, 10);
                 }
@@ -184,12 +182,14 @@ namespace Net.Core.Communication.Serial.Async
                     return;
                 }
 
-                int length = serialPort.Read(rxBuffer, 0, rxBufferLength);
+                // The buffer's own length is read, as RxBufferLength set while open leaves it as
+                // it was.
+                int length = serialPort.Read(rxBuffer, 0, rxBuffer.Length);
                 if (length > 0)
                 {
                     byte[] buffer = new byte[length];
                     Array.Copy(rxBuffer, buffer, length);
-                    Array.Clear(rxBuffer, 0, rxBufferLength);
+                    Array.Clear(rxBuffer, 0, rxBuffer.Length);
 
                     if (DataReceived != null)
                     {

@@ -38,8 +38,10 @@ namespace Net.Core.Communication.Serial.Sync
         protected override void DoSometingAfterCommOpened(string portName, int baudRate)
         {
             // keepReading is set only once the worker runs, so this guard keeps a second
-            // RunWorkerAsync from starting while the first reader is still active.
-            if (!keepReading)
+            // RunWorkerAsync from starting while the first reader is still active. A reader
+            // cancelled by a close just before is still active here, or has just started the next
+            // one as it completed.
+            if (!keepReading && !readThread.IsBusy)
             {
                 readThread.RunWorkerAsync(portName);
             }
@@ -131,6 +133,12 @@ namespace Net.Core.Communication.Serial.Sync
         {
             keepReading = false;
             ChangeStatusCallback(SyncCommStatus.Closed);
+            // The port was opened again while this reader was ending, so the new session gets
+            // its reader now.
+            if (serialPort.IsOpen && !readThread.IsBusy)
+            {
+                readThread.RunWorkerAsync(serialPort.PortName);
+            }
         }
 
     }

@@ -34,10 +34,9 @@ namespace Net.Core.Communication.Serial.Sync
         protected byte[] rxBuffer;
         protected int syncTime;
         /// <summary>
-        /// Static, yet reassigned by every constructor, so instances share whichever lock object
-        /// was created last.
+        /// Static and made once, so every instance shares the same lock object.
         /// </summary>
-        protected static object keyLock;
+        protected static readonly object keyLock = new object();
         private int timeoutCount;
         private Stopwatch rxWaitingPeriodWatchdog;
         private Stopwatch txSilencePeriodWatchdog;
@@ -154,7 +153,6 @@ namespace Net.Core.Communication.Serial.Sync
             rxBufferLen = RX_BUFFER_LENGTH;
             rxBuffer = new byte[rxBufferLen];
             this.syncTime = syncTime;
-            keyLock = new object();
 
             rxWaitingPeriodWatchdog = new Stopwatch();
             txSilencePeriodWatchdog = new Stopwatch();
@@ -432,10 +430,11 @@ namespace Net.Core.Communication.Serial.Sync
                     if (timeoutCount >= RX_TIMEOUT_COUNT_MAX)
                     {
                         timeoutCount = 0;
-                        // Silence starts here only when enabled, but unlike ExpectedReceived the
-                        // silence stopwatch is not restarted, so its period is measured from its
-                        // last start.
+                        // Silence starts here only when enabled, and as in ExpectedReceived its
+                        // period is measured from now.
                         isTxSilence = txSilenceEnable;
+                        txSilencePeriodWatchdog.Reset();
+                        txSilencePeriodWatchdog.Start();
                     }
                 }
             }

@@ -62,7 +62,7 @@ namespace Net.Core.Communication.Serial.Async.Terminal
         /// </summary>
         private void OnDataReceived(byte[] buffer, int length)
         {
-            for (int i = 0; i < buffer.Length; i ++ )
+            for (int i = 0; i < length; i ++ )
             {
                 if ((buffer[i] == 0x0A) || (buffer[i] == 0x0D))
                 {
@@ -78,9 +78,8 @@ namespace Net.Core.Communication.Serial.Async.Terminal
             }
             string message = messageCollector.ToString();
             int index = message.LastIndexOf(Environment.NewLine);
-            // Holds only when the text ends in a line break. If no line break has been seen,
-            // -1 + NewLine.Length equals the length only for a message that short.
-            if (index + Environment.NewLine.Length == message.Length)
+            // Holds only when the text ends in a line break; text with none is collected on.
+            if (index >= 0 && index + Environment.NewLine.Length == message.Length)
             {
                 if (TerminalResponsed != null)
                 {
