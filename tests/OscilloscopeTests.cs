@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Net.UI.View.Oscilloscope;
 using Xunit;
@@ -112,6 +113,12 @@ namespace Embedded.Tests
                 scope.Refresh();
                 Application.DoEvents();
                 Assert.Empty(errors);
+
+                // A trace drawn with fewer resampled points than the buffer holds ends at its last.
+                object panel = typeof(OscilloscopeControl).GetField("oscilloscopePanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scope);
+                System.Drawing.Point[] points = (System.Drawing.Point[])panel.GetType().GetMethod("ConvertResampleToPoint", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(panel, new object[] { new[] { 400, 400 }, 2, false });
+                Assert.Equal(2, points.Length);
             }
         }
     }

@@ -47,6 +47,12 @@ namespace Embedded.Tests
             return (T)parent.Controls.Find(name, true).Single();
         }
 
+        /// <summary>Opens the box's list, as a click on its arrow does.</summary>
+        private static void DropDown(ComboBox box)
+        {
+            typeof(ComboBox).GetMethod("OnDropDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+        }
+
         [Fact]
         public void SerialPortOptionListsPortsAfterOff()
         {
@@ -60,6 +66,9 @@ namespace Embedded.Tests
                     List<string> changes = new List<string>();
                     option.CommPortOptionChanged += (name, isOpen) => changes.Add(name + " " + isOpen);
                     option.SelectedItem = "/dev/ttyUSB7";
+                    // The list is refilled as it opens, and the open port stays selected.
+                    DropDown(option);
+                    Assert.Equal("/dev/ttyUSB7", option.SelectedItem);
                     option.SelectedIndex = 0;
                     Assert.Equal(new[] { "/dev/ttyUSB7 True", "OFF False" }, changes);
                 }
@@ -90,8 +99,12 @@ namespace Embedded.Tests
                     setting.SetCommStatus(true);
                     Assert.Equal("Close", button.Text);
                     Assert.Equal(Color.Green, Find<Panel>(setting, "lbStatus").BackColor);
+                    // The name list is refilled as it opens, and the open port stays selected.
+                    DropDown(Find<ComboBox>(setting, "optComName"));
+                    Assert.Equal(opened.Name, Find<ComboBox>(setting, "optComName").SelectedItem);
                     button.PerformClick();
                     Assert.False(changes[1].Item1);
+                    Assert.Equal(opened.Name, changes[1].Item2.Name);
                     setting.SetCommStatus(false);
                     Assert.Equal("Open", button.Text);
                 }

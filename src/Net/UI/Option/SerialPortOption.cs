@@ -56,9 +56,13 @@ namespace Net.UI.Option
 
         private void CommOption_DropDown(Object sender, EventArgs e)
         {
-            // Rebuilt on every drop-down so newly attached ports appear. Clearing the items also
-            // clears the selection, which is not restored.
+            // Rebuilt on every drop-down so newly attached ports appear. The port selected before,
+            // if still listed, is selected again without being reported again.
+            object selected = this.SelectedItem;
+            this.SelectedIndexChanged -= this.CommOption_SelectedIndexChanged;
             this.InitializeCommOption(false);
+            this.SelectedItem = selected;
+            this.SelectedIndexChanged += this.CommOption_SelectedIndexChanged;
         }
 
         private void CommOption_SelectedIndexChanged(Object sender, EventArgs e)

@@ -96,9 +96,11 @@ namespace Net.UI.Option
 
         private void OptComName_DropDown(Object sender, EventArgs e)
         {
-            // Refilling clears the current selection until the user picks again.
+            // Refilling keeps the port selected before, if it is still listed.
+            object selected = this.optComName.SelectedItem;
             this.optComName.Items.Clear();
             this.optComName.Items.AddRange(SerialPort.GetPortNames());
+            this.optComName.SelectedItem = selected;
         }
 
         private void BtnOpenClose_Click(Object sender, EventArgs e)

@@ -135,6 +135,16 @@ namespace Net.UI.Text
             this.timer.SynchronizingObject = this.TargetControl; 
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.timer.Dispose();
+                this.toolTip.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         //Change Method
         private void ShowBalloonMsg(string text)
         {
@@ -236,7 +246,12 @@ namespace Net.UI.Text
                 // Show the head before removing it; ShowBalloonMsg relies on the count that still
                 // includes it.
                 this.ShowBalloonMsg(this.textContainer[0]);
-                this.textContainer.RemoveAt(0);
+                // Show adds to the list on the UI thread under this lock. It is not held while
+                // the tip is shown, which waits for that thread.
+                lock (this.textContainer)
+                {
+                    this.textContainer.RemoveAt(0);
+                }
             }
         }
 

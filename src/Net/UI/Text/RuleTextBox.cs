@@ -85,8 +85,8 @@ namespace Net.UI.Text
         {
             if (this.ProtectInteger(value))
             {
-                // Any non-digit other than '.' is rejected.
-                if (value != 46)
+                // Any non-digit other than '.' is rejected, and so is a '.' at the length limit.
+                if (value != 46 || (this.HasLengthLimitation && (this.Text.Length >= MaxLength)))
                 {
                     return true;
                 }

@@ -494,7 +494,7 @@ namespace Net.UI.View.Oscilloscope
 
                 // A random start within the first interval is chosen on each repaint, so which
                 // samples are drawn varies from frame to frame.
-                this.resamplingIndex = this.resamplingRnd.Next(0, this.Parameter.ResamplingInterval - 1);
+                this.resamplingIndex = this.resamplingRnd.Next(0, this.Parameter.ResamplingInterval);
 
                 this.j = 0;
                 // Takes every ResamplingInterval-th sample from the start index. For example, with
@@ -534,7 +534,8 @@ namespace Net.UI.View.Oscilloscope
                     this.resamplingPoints[i].Y = this.Parameter.ConvertValueToAmplitudePixel(dataArray[i]);
                 }
 
-                return this.resamplingPoints;
+                // Only the points just set are drawn; the rest of the buffer holds older ones.
+                return this.resamplingPoints.Take(dataLen).ToArray();
             }
             catch (Exception ex)
             {
