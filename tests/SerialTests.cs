@@ -34,15 +34,18 @@ namespace Embedded.Tests
                 Assert.Equal(SyncCommStatus.Opened, Assert.Single(status));
 
                 byte[] received;
-                Task reply = Task.Run(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 9, 8, 7, 6 }, 0, 4); });
+                // The far end answers on a thread of its own, which a busy thread pool cannot make
+                // later than the provider's 300 ms wait.
+                Func<Action, Task> farEnd = answer => Task.Factory.StartNew(answer, TaskCreationOptions.LongRunning);
+                Task reply = farEnd(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 9, 8, 7, 6 }, 0, 4); });
                 Assert.True(provider.SendExpectedLengthReceive(new byte[] { 1, 2 }, 2, 4, out received));
                 reply.Wait();
                 Assert.Equal(new byte[] { 9, 8, 7, 6 }, received);
 
-                reply = Task.Run(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 9, 8 }, 0, 2); });
+                reply = farEnd(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 9, 8 }, 0, 2); });
                 Assert.False(provider.SendExpectedLengthReceive(new byte[] { 1, 2 }, 2, 4, out received));
                 reply.Wait();
-                reply = Task.Run(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 9, 8 }, 0, 2); });
+                reply = farEnd(() => { pty.ReadFar(2); pty.Far.Write(new byte[] { 9, 8 }, 0, 2); });
                 Assert.True(provider.SendExpectedLengthReceive(new byte[] { 1, 2 }, 2, 4, out received, true));
                 reply.Wait();
                 Assert.Equal(new byte[] { 9, 8 }, received);
