@@ -10,10 +10,10 @@ namespace MELSAVEL.CSU3.FCT.Model
         public static byte[] Enter()
         {
             // 13 is a carriage return.
-            return new byte[] { (byte)13 };
+            return new byte[] { 13 };
         }
 
-        public static byte[] FtpDownload()
+        public static byte[] TftpDownload()
         {
             // Every image is downloaded to the same RAM address 0x80000000, so its erase and write
             // must run before the next download overwrites it. Each erase covers the span its
@@ -52,7 +52,7 @@ namespace MELSAVEL.CSU3.FCT.Model
 
         public static byte[] Space()
         {
-            return new byte[] { (byte)32 };
+            return new byte[] { 32 };
         }
 
         private static byte[] StringToAsciiBytes(string text)

@@ -1,5 +1,4 @@
 using MELSAVEL.CSU3.FCT.Controller.Script;
-using MELSAVEL.CSU3.FCT.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,7 +82,7 @@ namespace MELSAVEL.CSU3.FCT.View
 
         public IScript[] GetTestProcedures()
         {
-            return _tpPool.Values.ToList().ToArray();
+            return _tpPool.Values.ToArray();
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
 
         private const int WAIT_STOP_AUTOBOOT_HINT = 10000; // mS, 10 s
         private const int WAIT_INTO_BOOT_MODE = 5000; // mS, 5 s
-        private const int WAIT_DOWMLOAD_HINT = 20000; // mS, 20 s
-        private const int WAIT_DOWMLOAD_FINISH = 240000; // mS, 240 s
+        private const int WAIT_DOWNLOAD_HINT = 20000; // mS, 20 s
+        private const int WAIT_DOWNLOAD_FINISH = 240000; // mS, 240 s
         private const int WAIT_STARTING_KERNEL_HINT = 120000; // mS, 120 s
         private const int WAIT_STARTED_KERNEL_HINT = 60000; // mS, 60 s
 
@@ -90,7 +90,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
             {
                 case OpState.AtBootMode:
                     // Download
-                    TransmitDataCallback(this, TerminalCommand.FtpDownload());
+                    TransmitDataCallback(this, TerminalCommand.TftpDownload());
                     this._timeoutCounter.Stop();
                     this._timeoutCounter.Reset();
                     this._timeoutCounter.Start();
@@ -110,7 +110,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
                     return ScriptResult.NextStep;
 
                 case OpState.Downloading:
-                    if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_DOWMLOAD_FINISH)
+                    if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_DOWNLOAD_FINISH)
                     {
                         this._server.Stop();
                         return ScriptResult.TimeOut;
@@ -179,7 +179,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
                     return ScriptResult.NextStep;
 
                 case OpState.Wait4Download:
-                    if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_DOWMLOAD_HINT)
+                    if (this._timeoutCounter.ElapsedMilliseconds >= WAIT_DOWNLOAD_HINT)
                     {
                         this._server.Stop();
                         return ScriptResult.TimeOut;

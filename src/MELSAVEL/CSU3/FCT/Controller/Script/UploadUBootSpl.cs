@@ -1,4 +1,5 @@
 using MELSAVEL.CSU3.FCT.Controller.XModem;
+using MELSAVEL.CSU3.FCT.Controller.XModem.Mode;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -89,7 +90,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.Script
             Name = "U boot spl";
 
             // CRC mode uses the 16-bit CRC variant of XModem.
-            _xModem = new XModemProtocolHandler(MELSAVEL.CSU3.FCT.Controller.XModem.Mode.XModemMode.CRC);
+            _xModem = new XModemProtocolHandler(XModemMode.CRC);
             _xModem.ProgressChanged += XModem_ProgressChanged;
             _xModem.StateUpdated += XModem_StateUpdated;
             _xModem.TransmitData += XModem_TransmitData;

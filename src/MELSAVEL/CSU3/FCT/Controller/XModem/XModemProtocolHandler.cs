@@ -43,7 +43,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
         private bool _isUploading = false;
         private bool _isEOF = false;
         private bool _isEOT = false;
-        private bool _isManulStop = false;
+        private bool _isManualStop = false;
 
         public bool IsUploading
         {
@@ -64,7 +64,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
         private void _mainThread_DoWork(object sender, DoWorkEventArgs e)
         {
             this._isUploading = true;
-            this._isManulStop = false;
+            this._isManualStop = false;
             this._isEOF = false;
             this._isEOT = false;
 
@@ -172,7 +172,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
 
                 // Stop() only sets a flag. The upload ends here on the next pass, so it can take
                 // up to about 10 ms.
-                if (this._isManulStop)
+                if (this._isManualStop)
                 {
                     this._uploadState = XModemUploadState.Cancel;
                     break;
@@ -184,7 +184,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
             } // end of while
 
             this._isUploading = false;
-            this._isManulStop = false;
+            this._isManualStop = false;
             this._timeoutCounter.Stop();
             this._timeoutCounter.Reset();
 
@@ -243,14 +243,13 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
 
         /// <summary>
         /// Only the first byte of each received chunk is read, so the caller must pass a non-empty
-        /// array. Replies are ignored while no upload runs, but the method still returns true.
+        /// array. Returns false while no upload runs; a reply that fits no state is ignored, but
+        /// the method still returns true.
         /// </summary>
         public bool PushReceivedData(byte[] dataArray)
         {
-            bool ret = false;
-
             if (!this._isUploading)
-                return ret;
+                return false;
 
             byte cmd = dataArray[0];
             if (this._uploadState == XModemUploadState.WaitForRequest)
@@ -275,14 +274,14 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
             {
                 // The EOF check comes before the plain ACK check, so the ACK of the last data
                 // block is read as ACK_EOF and triggers EOT.
-                if ((this._isEOF == true) && (cmd == (byte)AcknowledgeType.ACK))
+                if (this._isEOF && (cmd == (byte)AcknowledgeType.ACK))
                 {
                     // EOF Acknowledge
                     this._ackType = AcknowledgeType.ACK_EOF;
                     this._uploadState = XModemUploadState.GotResponse;
                     this._isEOF = false;
                 }
-                else if ((this._isEOT == true) && (cmd == (byte)AcknowledgeType.ACK))
+                else if (this._isEOT && (cmd == (byte)AcknowledgeType.ACK))
                 {
                     // EOT Acknowledge
                     this._ackType = AcknowledgeType.ACK_EOT;
@@ -314,7 +313,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem
 
         public void Stop()
         {
-            this._isManulStop = true;
+            this._isManualStop = true;
         }
 
         private bool CheckOverRange()

@@ -33,7 +33,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
 
         private BackgroundWorker _mainThread;
         private CRCBuilder _crcPacketBuilder;
-        private OneKBuilder _onekPacketBuilder;
+        private OneKBuilder _oneKPacketBuilder;
         private XModemUploadState _uploadState;
         private AcknowledgeType _ackType;
         private Stopwatch _timeoutCounter;
@@ -41,7 +41,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
         private byte[] _dataArray;
         private int _dataOffset;
         private int _payloadSize;
-        private int _payloadSizeTemp;
+        private int _lastPayloadSize;
         private byte _packetNum;
 
         private bool _isUploading;
@@ -49,7 +49,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
 
         private int _retryCount;
 
-        private bool _isManulStop;
+        private bool _isManualStop;
 
         public bool IsUploading { get { return _isUploading; } }
 
@@ -72,7 +72,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                     fs.Read(_dataArray, 0, _dataArray.Length);
                 }
                 _crcPacketBuilder.SetFileInfo(Path.GetFileName(filePath), new FileInfo(filePath).Length);
-                _onekPacketBuilder.SetFileInfo(Path.GetFileName(filePath), new FileInfo(filePath).Length);
+                _oneKPacketBuilder.SetFileInfo(Path.GetFileName(filePath), new FileInfo(filePath).Length);
                 return true;
             }
             else
@@ -90,12 +90,12 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
             if (!_isUploading) return false;
 
             bool result = true;
-            byte tempByte = dataArray[0]; //取出資料
+            byte cmd = dataArray[0]; //取出資料
 
             if (_uploadState == XModemUploadState.WaitForRequest)
             {
                 //Waiting for target hello.
-                if (tempByte == (byte)XModemControlSymbol.C)
+                if (cmd == (byte)XModemControlSymbol.C)
                 {
                     _ackType = AcknowledgeType.Request;
                     _uploadState = XModemUploadState.GotResponse;
@@ -107,37 +107,37 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
             }
             else if (_uploadState == XModemUploadState.TransmitAndWaitForResponse)
             {
-                if (_stage == YModemStage.PathName && tempByte == (byte)XModemControlSymbol.ACK)
+                if (_stage == YModemStage.PathName && cmd == (byte)XModemControlSymbol.ACK)
                 {
                     _ackType = AcknowledgeType.ACK_PATHNAME;
                     _uploadState = XModemUploadState.GotResponse;
                 }
-                else if (_stage == YModemStage.Body && tempByte == (byte)XModemControlSymbol.ACK)
+                else if (_stage == YModemStage.Body && cmd == (byte)XModemControlSymbol.ACK)
                 {
                     _ackType = AcknowledgeType.ACK_BODY;
                     _uploadState = XModemUploadState.GotResponse;
                 }
-                else if (_stage == YModemStage.EOF && tempByte == (byte)XModemControlSymbol.ACK)
+                else if (_stage == YModemStage.EOF && cmd == (byte)XModemControlSymbol.ACK)
                 {
                     _ackType = AcknowledgeType.ACK_EOF;
                     _uploadState = XModemUploadState.GotResponse;
                 }
-                else if (_stage == YModemStage.EOT && tempByte == (byte)XModemControlSymbol.ACK)
+                else if (_stage == YModemStage.EOT && cmd == (byte)XModemControlSymbol.ACK)
                 {
                     _ackType = AcknowledgeType.ACK_EOT;
                     _uploadState = XModemUploadState.GotResponse;
                 }
-                else if (_stage == YModemStage.NullPathName && tempByte == (byte)XModemControlSymbol.ACK)
+                else if (_stage == YModemStage.NullPathName && cmd == (byte)XModemControlSymbol.ACK)
                 {
                     _ackType = AcknowledgeType.ACK_NULL_PATHNAME;
                     _uploadState = XModemUploadState.GotResponse;
                 }
-                else if (tempByte == (byte)XModemControlSymbol.NAK)
+                else if (cmd == (byte)XModemControlSymbol.NAK)
                 {
                     _ackType = AcknowledgeType.NAK;
                     _uploadState = XModemUploadState.GotResponse;
                 }
-                else if (tempByte == (byte)XModemControlSymbol.CAN)
+                else if (cmd == (byte)XModemControlSymbol.CAN)
                 {
                     _ackType = AcknowledgeType.CAN;
                     _uploadState = XModemUploadState.GotResponse;
@@ -162,7 +162,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
         /// </summary>
         public void Stop()
         {
-            _isManulStop = true;
+            _isManualStop = true;
         }
 
         /// <summary>
@@ -193,9 +193,9 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
             // For a 2500-byte file, offsets 0 and 1024 send 1024 bytes each as Body. At offset
             // 2048, 2048 + 1024 >= 2500, so the last 452 bytes go as EOF. A 1024-byte file is a
             // single EOF block.
-            bool isEOF = _dataOffset + _onekPacketBuilder.PayloadSize >= _dataArray.Length;
-            _payloadSize = isEOF ? _dataArray.Length - _dataOffset : _onekPacketBuilder.PayloadSize;
-            _payloadSizeTemp = _payloadSize;
+            bool isEOF = _dataOffset + _oneKPacketBuilder.PayloadSize >= _dataArray.Length;
+            _payloadSize = isEOF ? _dataArray.Length - _dataOffset : _oneKPacketBuilder.PayloadSize;
+            _lastPayloadSize = _payloadSize;
             _stage = isEOF ? YModemStage.EOF : YModemStage.Body;
         }
 
@@ -211,7 +211,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
             InitializeMainThread();
             _timeoutCounter = new Stopwatch();
             _crcPacketBuilder = new CRCBuilder();
-            _onekPacketBuilder = new OneKBuilder();
+            _oneKPacketBuilder = new OneKBuilder();
             _uploadState = XModemUploadState.Idle;
             _stage = YModemStage.WaitHello;
         }
@@ -234,7 +234,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
         private bool NextPayload()
         {
             // The first call adds 0, so the first data block starts at offset 0.
-            _dataOffset += _payloadSizeTemp;
+            _dataOffset += _lastPayloadSize;
 
             if(CheckOverRange())
             {
@@ -244,7 +244,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
             {
                 CheckEOF(); //檢查檔案的底取得傳送的長度是否是最後的資料
                 // Gives the percent of bytes already sent, e.g. offset 2048 of 10240 gives 20.
-                int progress = (int)Math.Round((double)_dataOffset * 100 / (double)_dataArray.Length, 1);
+                int progress = (int)Math.Round((double)_dataOffset * 100 / _dataArray.Length, 1);
                 ProgressChanged?.Invoke(progress);
                 return true;
             }
@@ -258,10 +258,10 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
         private void MainThread_DoWork(object sender, DoWorkEventArgs e)
         {
             _isUploading = true;
-            _isManulStop = false;
+            _isManualStop = false;
             _dataOffset = 0;
             _retryCount = 0;
-            _payloadSizeTemp = 0;
+            _lastPayloadSize = 0;
             _packetNum = 0;
             _stage = YModemStage.WaitHello;
             _uploadState = XModemUploadState.WaitForRequest;
@@ -298,7 +298,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                         CountPacketNum();
                         if (NextPayload())
                         {
-                            dataArray = _onekPacketBuilder.CreateBody(_dataArray, _dataOffset, _payloadSize, _packetNum);
+                            dataArray = _oneKPacketBuilder.CreateBody(_dataArray, _dataOffset, _payloadSize, _packetNum);
                         }
                         else
                         {
@@ -360,19 +360,18 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem
                     }
                 }
 
-                if(_isManulStop)
+                if(_isManualStop)
                 {
                     _uploadState = XModemUploadState.Cancel;
                     break;
                 }
 
-                // Blocks for about 10 ms between polls; RETRY_MAX also serves as the poll
-                // interval.
-                Thread.CurrentThread.Join(RETRY_MAX);
+                // Blocks for about 10 ms between polls.
+                Thread.CurrentThread.Join(10);
             }
 
             _isUploading = false;
-            _isManulStop = false;
+            _isManualStop = false;
             _timeoutCounter.Stop();
             _timeoutCounter.Reset();
             e.Result = _uploadState;

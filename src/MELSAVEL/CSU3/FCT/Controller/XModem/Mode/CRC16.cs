@@ -25,18 +25,18 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem.Mode
             return crc;
         }
 
-        private static UInt16 UpdateCRC16(UInt16 crcIn, byte bytee)
+        private static UInt16 UpdateCRC16(UInt16 crcIn, byte data)
         {
-            uint crc = (uint)crcIn;
+            uint crc = crcIn;
             // Bit 8 is a marker. The loop shifts 8 times until the marker reaches bit 16, so
             // exactly one byte is processed.
-            uint @byte = (uint)(bytee) | 0x100u;
+            uint bits = data | 0x100u;
 
             do
             {
                 crc <<= 1;
-                @byte <<= 1;
-                if ((@byte & 0x100) == 0x100)
+                bits <<= 1;
+                if ((bits & 0x100) == 0x100)
                 {
                     ++crc;
                 }
@@ -46,7 +46,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem.Mode
                     crc ^= 0x1021u;
                 }
             }
-            while ((@byte & 0x10000) != 0x10000);
+            while ((bits & 0x10000) != 0x10000);
 
             return (UInt16)crc;
         }

@@ -15,15 +15,15 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem.Mode
         {
             InitializePayload();
 
-            this._packetArray[0] = GetHeader();
-            this._packetArray[1] = packetNum;
-            this._packetArray[2] = (byte)(0xFF - packetNum);
-            Array.Copy(dataArray, index, this._packetArray, 3, length);
+            this._packetArray[SOH_STX_BYTE] = GetHeader();
+            this._packetArray[BLOCK_NUM_BYTE] = packetNum;
+            this._packetArray[INVERSE_BLOCK_NUM_BYTE] = (byte)(0xFF - packetNum);
+            Array.Copy(dataArray, index, this._packetArray, PAYLOAD_BYTE, length);
                                     
-            int checkSum = GetCheckSum(this._packetArray, 3, 128);
+            int checkSum = GetCheckSum(this._packetArray, PAYLOAD_BYTE, NORM_PAYLOAD_LENGTH);
             // The cast keeps only the low 8 bits of the sum, so the checksum is the arithmetic sum
             // mod 256.
-            this._packetArray[131] = (byte)checkSum;
+            this._packetArray[NORM_CHECKSUM_BYTE] = (byte)checkSum;
             
             return this._packetArray;
         }

@@ -15,14 +15,14 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem.Mode
         {
             InitializePayload();
 
-            this._packetArray[0] = GetHeader();
-            this._packetArray[1] = packetNum;
-            this._packetArray[2] = (byte)(0xFF - packetNum);
-            Array.Copy(dataArray, index, this._packetArray, 3, length);
+            this._packetArray[SOH_STX_BYTE] = GetHeader();
+            this._packetArray[BLOCK_NUM_BYTE] = packetNum;
+            this._packetArray[INVERSE_BLOCK_NUM_BYTE] = (byte)(0xFF - packetNum);
+            Array.Copy(dataArray, index, this._packetArray, PAYLOAD_BYTE, length);
 
-            int checkSum = GetCheckSum(this._packetArray, 3, ONE_K_PAYLOAD_LENGTH);
+            int checkSum = GetCheckSum(this._packetArray, PAYLOAD_BYTE, ONE_K_PAYLOAD_LENGTH);
             this._packetArray[ONE_K_CHECKSUM_BYTE] = (byte)(checkSum >> 8);
-            this._packetArray[(ONE_K_CHECKSUM_BYTE + 1)] = (byte)(checkSum & 0xFF);
+            this._packetArray[ONE_K_CHECKSUM_BYTE + 1] = (byte)(checkSum & 0xFF);
 
             return this._packetArray;
         }

@@ -15,7 +15,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem.Mode
         /// <summary>
         /// 128 payload + 3 header bytes + 1 checksum byte = 132.
         /// </summary>
-        protected const int NORM_PACKET_LENGTH = NORM_PAYLOAD_LENGTH + 4;
+        protected const int NORM_PACKET_LENGTH = NORM_PAYLOAD_LENGTH + NORM_CHECKSUM_LENGTH + 3;
         protected const int CRC_PACKET_LENGTH = CRC_PAYLOAD_LENGTH + CRC_CHECKSUM_LENGTH + 3;
         protected const int ONE_K_PACKET_LENGTH = ONE_K_PAYLOAD_LENGTH + ONE_K_CHECKSUM_LENGTH + 3;
 
@@ -65,8 +65,8 @@ namespace MELSAVEL.CSU3.FCT.Controller.XModem.Mode
 
         protected byte GetHeader()
         {
-            // STX (0x02) marks 1024-byte blocks and SOH (0x01) marks 128-byte blocks.
-            return (this._mode == XModemMode.OneK) ? (byte)0x02 : (byte)0x01;
+            // STX marks 1024-byte blocks and SOH marks 128-byte blocks.
+            return (this._mode == XModemMode.OneK) ? (byte)XModemControlSymbol.STX : (byte)XModemControlSymbol.SOH;
         }
 
         protected int GetCheckSum(byte[] dataArray, int index, int length)

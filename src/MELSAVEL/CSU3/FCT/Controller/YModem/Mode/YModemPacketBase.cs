@@ -96,7 +96,7 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem.Mode
             _packetArray[SOH_STX_BYTE] = GetHeaderCode();
             _packetArray[BLOCK_NUM_BYTE] = blockNum;
             // For block 1 the inverse is 0xFE. The pair lets the receiver check the block number.
-            _packetArray[INVERSE_BLOCK_NUM_BYTE] = (byte)((int)0XFF - blockNum);
+            _packetArray[INVERSE_BLOCK_NUM_BYTE] = (byte)(0XFF - blockNum);
             Array.Copy(dataArray, index, _packetArray, PAYLOAD_BYTE, length);
 
             int checkSum = GetCheckSum(_packetArray, PAYLOAD_BYTE, _payloadLength);
@@ -145,11 +145,11 @@ namespace MELSAVEL.CSU3.FCT.Controller.YModem.Mode
             return CRC16.Calculate(dataArray, index, length);
         }
 
-        private void InitializePayload(XModemControlSymbol symb)
+        private void InitializePayload(XModemControlSymbol symbol)
         {
             for (int i = 0; i < this._payloadLength; i++)
             {
-                this._packetArray[PAYLOAD_BYTE + i] = (byte)symb;
+                this._packetArray[PAYLOAD_BYTE + i] = (byte)symbol;
             }
         }
     }
