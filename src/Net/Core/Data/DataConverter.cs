@@ -95,9 +95,8 @@ namespace Net.Core.Data
 
         public static string BitArrayToString(BitArray bitArray, int length)
         {
-            int count = length;
             StringBuilder builder = new StringBuilder();
-            for (int i = count - 1; i >= 0; i--)
+            for (int i = length - 1; i >= 0; i--)
             {
                 builder.Append(bitArray.Get(i) ? "1" : "0");
             }
@@ -133,8 +132,7 @@ namespace Net.Core.Data
         public static System.Drawing.Image ByteArrayToImage(byte[] imageArray)
         {
             MemoryStream ms = new MemoryStream(imageArray);
-            Image bitmapImage = Image.FromStream(ms);
-            return bitmapImage;
+            return Image.FromStream(ms);
         }
 
         public static byte[] UshortArrayToByteArray(ushort[] dataArray)
@@ -170,8 +168,7 @@ namespace Net.Core.Data
         public static bool ParseToEnum<T>(object val, out T result)
         {
             Type type = typeof(T);
-            Enum ret = (Enum)Enum.ToObject(type, val);
-            result = (T)(object)ret;
+            result = (T)Enum.ToObject(type, val);
             return Enum.IsDefined(type, result);
         }
 

@@ -39,15 +39,15 @@ namespace Net.Core.SystemEx
         /// <summary>
         /// 取得指定目錄下的檔案名稱，如(檔案名稱.副檔名)
         /// </summary>
-        /// <param name="extesnsion">指定的副檔名</param>
+        /// <param name="extension">指定的副檔名</param>
         /// <returns></returns>
-        public string[] GetFiles(string extesnsion) //如(.jpg、.txt)
+        public string[] GetFiles(string extension) //如(.jpg、.txt)
         {
             FileInfo[] fileArray = directoryInfo.GetFiles();
             fileContainer.Clear();
             foreach (FileInfo file in fileArray)
             {
-                if (file.Extension == extesnsion)
+                if (file.Extension == extension)
                 {
                     fileContainer.Add(file.Name);
                 }

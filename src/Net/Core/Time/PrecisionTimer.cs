@@ -234,7 +234,7 @@ namespace Net.Core.Time
             if (this.IsRunning == false)
                 return;
 
-            int rt = timeKillEvent(id);
+            timeKillEvent(id);
             this.IsRunning = false;
             if (this.SynchronizingObject != null && this.SynchronizingObject.InvokeRequired)
                 this.SynchronizingObject.BeginInvoke(new TickRaisedEventHandler(StoppedCallback), new object[] { EventArgs.Empty });
@@ -299,13 +299,13 @@ namespace Net.Core.Time
                 throw new ObjectDisposedException("PrecisionTimer");
         }
 
-        private void CheckObjectDisposed(int value, string fun)
+        private void CheckObjectDisposed(int value, string propertyName)
         {
             if (this.disposed)
                 throw new ObjectDisposedException("PrecisionTimer");
 
             if (value < 0)
-                throw new ArgumentOutOfRangeException(fun, (object)value, string.Format("Timer {0} out of range.", fun));
+                throw new ArgumentOutOfRangeException(propertyName, value, string.Format("Timer {0} out of range.", propertyName));
         }
 
         /// <summary>

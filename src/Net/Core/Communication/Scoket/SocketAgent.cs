@@ -25,7 +25,7 @@ namespace Net.Core.Communication.Scoket
 
         public int Index { get; private set; }
 
-        public string ParantName { get; set; }
+        public string ParentName { get; set; }
 
         public bool IdleTerminateEnable { get; set; }
 

@@ -149,7 +149,7 @@ namespace Net.Core.Communication.Scoket
         /// </summary>
         public bool Listen(SocketServerEntry socketServerEntry)
         {
-            bool canListenning = false;
+            bool canListen = false;
 
             // Copies the values into the existing configuration object. The caller's entry is not
             // kept.
@@ -171,7 +171,7 @@ namespace Net.Core.Communication.Scoket
                     // Backlog of 10 pending connections waiting to be accepted.
                     majorSocket.Listen(10);
                     ServerWaitAccept();
-                    canListenning = true;
+                    canListen = true;
                     if (this.ListeningNotified != null)
                         ListeningNotified(this, NotificationType.StartToListen);
                 }
@@ -189,10 +189,10 @@ namespace Net.Core.Communication.Scoket
             }
 
             // Raised both when the configuration check fails and when binding or listening throws.
-            if (this.ListeningNotified != null && canListenning == false)
+            if (this.ListeningNotified != null && canListen == false)
                 ListeningNotified(this, NotificationType.CanNotStartServer);
 
-            return canListenning;
+            return canListen;
         }
 
         private bool CheckConfiguration()
@@ -216,8 +216,8 @@ namespace Net.Core.Communication.Scoket
                 this.socketAgentIndex = index;
                 // Each wait runs on a new thread that accepts exactly one client, then starts the
                 // next wait. At any moment only one thread is blocked in Accept.
-                Thread thread_Server = new Thread(new ThreadStart(ServerWaitAcceptProc));
-                thread_Server.Start();
+                Thread serverThread = new Thread(new ThreadStart(ServerWaitAcceptProc));
+                serverThread.Start();
             }
         }
 
@@ -229,21 +229,21 @@ namespace Net.Core.Communication.Scoket
             // Reuses the first agent whose socket is null. Otherwise it appends a new agent whose
             // id equals its list index.
             int index = -1;
-            bool isFind = false;
+            bool isFound = false;
             for (int i = 0; i < socketAgentList.Count; i++)
             {
                 if (socketAgentList[i].AgentSocket == null)
                 {
                     index = i;
-                    isFind = true;
+                    isFound = true;
                     break;
                 }
             }
-            if (isFind == false)
+            if (isFound == false)
             {
                 index = socketAgentList.Count;
                 SocketAgent socketAgent = new SocketAgent(index);
-                socketAgent.ParantName = Name;
+                socketAgent.ParentName = Name;
                 // Idle termination is enabled on every agent this server creates.
                 socketAgent.IdleTerminateEnable = true;
                 // Agent events are forwarded to this server's events, so subscribers see the agent

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Net.Core.Communication.CAN.CANalyst2
@@ -19,27 +18,9 @@ namespace Net.Core.Communication.CAN.CANalyst2
         public byte ExternEnable;
         public byte DataLength;
 
-        /// <summary>
-        /// Size = 8 reserves eight bytes; bytes after the first are reached by pointer from
-        /// FixedElementField.
-        /// </summary>
-        [StructLayout(LayoutKind.Sequential, Size = 8)]
-        [UnsafeValueType]
-        public struct bj
-        {
-            public byte FixedElementField;
-        }
+        public fixed byte Data[8];
 
-        public bj Data;
-
-        [StructLayout(LayoutKind.Sequential, Size = 3)]
-        [UnsafeValueType]
-        public struct bk
-        {
-            public byte FixedElementField;
-        }
-
-        public bk Reserved;
+        public fixed byte Reserved[3];
     }
 
 }
