@@ -25,8 +25,7 @@ namespace Net.UI.Properties
                     break;
             }
 
-            String version = string.Format("{0}{1}", prefix, System.Reflection.Assembly.GetEntryAssembly().GetName().Version);
-            return version;
+            return string.Format("{0}{1}", prefix, System.Reflection.Assembly.GetEntryAssembly().GetName().Version);
         }
     }
 }

@@ -93,8 +93,8 @@ namespace Net.UI.Text
 
                 // A '.' is accepted only when the text has none yet; one existing point splits the
                 // text into two parts.
-                string[] isMoreThanOne = Text.Split('.');
-                if (isMoreThanOne.Length >= 2)
+                string[] parts = Text.Split('.');
+                if (parts.Length >= 2)
                 {
                     return true;
                 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -32,12 +31,5 @@ namespace Net.UI.View.Oscilloscope
 
     public class ChannelStorageSet : List<ChannelStorage>
     {
-        /// <summary>
-        /// The set's own type, for the XmlSerializer that writes and reads it.
-        /// </summary>
-        public new static Type GetType()
-        {
-            return typeof(ChannelStorageSet);
-        }
     }
 }

@@ -74,8 +74,8 @@ namespace Net.UI.View.Oscilloscope
 
         protected override void OnLoad(EventArgs e)
         {
-            this.AsignSize();
-            this.AsignAutoColor();
+            this.AssignSize();
+            this.AssignAutoColor();
 
             base.OnLoad(e);
         }
@@ -92,7 +92,7 @@ namespace Net.UI.View.Oscilloscope
 
         protected override void OnSizeChanged(EventArgs e)
         {
-            this.AsignSize();
+            this.AssignSize();
 
             base.OnSizeChanged(e);
         }
@@ -189,7 +189,7 @@ namespace Net.UI.View.Oscilloscope
 
                     MemoryStream memStream = new MemoryStream(filebytes);
 
-                    XmlSerializer formatter = new XmlSerializer(ChannelStorageSet.GetType());
+                    XmlSerializer formatter = new XmlSerializer(typeof(ChannelStorageSet));
                     ChannelStorageSet storageSet = (ChannelStorageSet)formatter.Deserialize(memStream);
 
                     // Existing data is cleared first. Each stored Index selects the target
@@ -222,19 +222,19 @@ namespace Net.UI.View.Oscilloscope
 
         public void SaveTo(string filePath)
         {
-            ChannelStorageSet storagSet = new ChannelStorageSet();
+            ChannelStorageSet storageSet = new ChannelStorageSet();
             foreach (var channel in this.channels)
             {
                 ChannelStorage storage = new ChannelStorage();
                 storage.Index = this.channels.IndexOf(channel);
                 storage.Copy(channel);
-                storagSet.Add(storage);
+                storageSet.Add(storage);
             }
 
             using (FileStream fs = File.Create(filePath))
             {
-                XmlSerializer formatter = new XmlSerializer(ChannelStorageSet.GetType());
-                formatter.Serialize(fs, storagSet);
+                XmlSerializer formatter = new XmlSerializer(typeof(ChannelStorageSet));
+                formatter.Serialize(fs, storageSet);
             }
         }
 
@@ -262,13 +262,13 @@ namespace Net.UI.View.Oscilloscope
         #endregion
 
         #region OnLoad Methods
-        private void AsignSize()
+        private void AssignSize()
         {
             this.Parameter.CanvasWidth = this.Width;
             this.Parameter.CanvasHeight = this.Height;
         }
 
-        private void AsignAutoColor()
+        private void AssignAutoColor()
         {
             if (this.AutoChannelColor)
             {
@@ -773,7 +773,7 @@ namespace Net.UI.View.Oscilloscope
                         int amp = 0;
                         int botLine = 0;
                         int topLine = maxAmp - minAmp;
-                        int canvansBottomY = this.Parameter.WindowHeight + this.Parameter.WindowMarginTop;
+                        int canvasBottomY = this.Parameter.WindowHeight + this.Parameter.WindowMarginTop;
 
                         for (i = 0; i < zoomDataLen; i++)
                         {
@@ -787,7 +787,7 @@ namespace Net.UI.View.Oscilloscope
                             // The zoomed samples are spread across the full window width. For
                             // example, 200 samples in a 400 px window gives 2 px per sample.
                             zoomInPoints[i].X = this.Parameter.WindowMarginLeft + (int)(zoomTimeScaleRatio * i);
-                            zoomInPoints[i].Y = (int)(canvansBottomY - amp * zoomAmpScaleRatio);
+                            zoomInPoints[i].Y = (int)(canvasBottomY - amp * zoomAmpScaleRatio);
                         }
 
                         g.DrawLines(channel.ColorPen, zoomInPoints);
