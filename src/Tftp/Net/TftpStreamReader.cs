@@ -28,7 +28,7 @@ namespace Tftp.Net
             var lsb = this.ReadByte();
 
             // Result is in Big Endian!   
-            return (ushort)(((byte)msb << 8) | (byte)lsb);
+            return (ushort)((msb << 8) | lsb);
         }
 
         /// <summary>
